@@ -46,10 +46,11 @@ namespace BeaconConfig.Tests
             Folder = Path.Combine(Path.GetTempPath(), "beacon-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
             Device = Path.Combine(Folder, "beacon");
-            Socat = Process.Start("socat", "pty,raw,echo=0,link=" + Device + " pty,raw,echo=0,link=" + Path.Combine(Folder, "port"));
-            WaitFor(() => File.Exists(Device) && File.Exists(Path.Combine(Folder, "port")));
+            string port = Path.Combine(Folder, "port");
+            Socat = Process.Start("socat", "pty,raw,echo=0,link=" + Device + " pty,raw,echo=0,link=" + port);
+            WaitFor(() => File.Exists(Device) && File.Exists(port));
 
-            DataForm.ActivePort = Path.Combine(Folder, "port");
+            DataForm.ActivePort = port;
             DataForm.UpgradeLoaded = false;
             DataForm.Firmware = null;
 
@@ -84,12 +85,11 @@ namespace BeaconConfig.Tests
             });
         }
 
-        public string Expect(string prefix)
+        public void Expect(string prefix)
         {
             string command = null;
             WaitFor(() => Commands.TryTake(out command));
             Assert.StartsWith(prefix, command);
-            return command;
         }
 
         public void Reply(string message)
@@ -111,7 +111,7 @@ namespace BeaconConfig.Tests
             return path;
         }
 
-        public void Answer(string caption, Action<Form> action)
+        private void Answer(string caption, Action<Form> action)
         {
             Answers.Enqueue(new KeyValuePair<string, Action<Form>>(caption, action));
         }
