@@ -95,7 +95,7 @@ namespace BeaconConfig
         /// Static fields are shared by every UpgradeForm and outlive it. The upload state is reset
         /// only on completion or failure.
         /// </summary>
-        private static byte UploadMode = 0;
+        private static byte UploadMode = UPIDLE;
         private static uint UploadBlock = STARTBLOCK;
 
         private static Queue<string> TXQueue;
