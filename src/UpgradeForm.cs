@@ -279,17 +279,12 @@ namespace BeaconConfig
 
                 // Display Filename without directory
 
-                Offset = (UInt32)(UploadFile.FileName.LastIndexOf('\\') + 1);
                 // With no backslash the index is 0, so the whole name is kept.
-                DataForm.UploadFilename = UploadFile.FileName.Substring((int)Offset);
+                DataForm.UploadFilename = UploadFile.FileName.Substring(UploadFile.FileName.LastIndexOf('\\') + 1);
 
                 // Initialise the Image.
 
                 DataForm.CreateDataBuffer(DATASIZE);
-
-                // Offset has just held the filename index. It must return to zero so data records
-                // before any type 04 record fill flash.
-                Offset = 0;
 
                 Record = reader.ReadLine();
                 while (Record != null)
