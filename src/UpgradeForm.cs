@@ -502,12 +502,10 @@ namespace BeaconConfig
         private void ProcessReceivedData(string data)
         {
             int index;
-            int startdex;
+            int endindex;
             int length;
 
             UInt16 type;
-
-            string temp;
 
             RXBuffer += data;
 
@@ -523,27 +521,24 @@ namespace BeaconConfig
                     return;
                 }
 
-                startdex = RXBuffer.IndexOf("\r\n", index);
+                endindex = RXBuffer.IndexOf("\r\n", index);
 
-                if (startdex < 0)  // no string terminator
+                if (endindex < 0)  // no string terminator
                     return;
 
                 // The length counts from '#' through the CRLF; each ReceiveMessage handler checks
                 // this figure.
-                length = startdex - index + 2;
+                length = endindex - index + 2;
 
                 RXMessage = RXBuffer.Substring(index, length);
 
-                temp = RXBuffer.Substring(startdex + 2);
-                RXBuffer = temp;
-
-                temp = RXMessage.Substring(1, 2);
+                RXBuffer = RXBuffer.Substring(endindex + 2);
 
                 try
                 {
                     // The type is parsed as decimal, so "04" gives 4 and matches case 0x04. A hex
                     // digit such as "0A" throws and the message is dropped.
-                    type = Convert.ToUInt16(temp);
+                    type = Convert.ToUInt16(RXMessage.Substring(1, 2));
                 }
                 catch (Exception)
                 { return; }
