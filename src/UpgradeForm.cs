@@ -685,9 +685,8 @@ namespace BeaconConfig
             // First 6 characters are the address offset
             string command = "&04:";
 
-            // The address comes from the UploadBlock field, and every caller passes that same
-            // value. Block 64 gives "000800".
-            uint scount = (UploadBlock) * 32;
+            // Block 64 gives "000800".
+            uint scount = block * 32;
 
             command += string.Format("{0:X6}", scount);
 
