@@ -782,11 +782,11 @@ namespace BeaconConfig
             UploadStatus(0x00);
         }
 
-        private void UploadStatus(uint e)
+        private void UploadStatus(uint status)
         {
             string message;
 
-            switch (e)
+            switch (status)
             {
                 // Status 0 here means a reply timeout. Device replies with status 0 are successes
                 // and never reach this method.
